@@ -376,7 +376,7 @@ namespace BranchRouting
                 Line s = o.GeometryCurve as Line;
                 SetStartPoint(s.GetEndPoint(0));
                 SetEndPoint(s.GetEndPoint(1));
-                SetIsDashed(o.LineStyle.Name.Contains(StringTable.StringResources.e6vPYmuNwf(3776)));
+                SetIsDashed(o.LineStyle.Name.Contains(RMEDraw.IsometricDrawing.GuidStringDictionary.GetString(3776)));
             }
         }
     }

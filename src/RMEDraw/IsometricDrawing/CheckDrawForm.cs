@@ -83,7 +83,7 @@ namespace RMEDraw.IsometricDrawing
             _List.Add(tsbtn_Left);
             _List.Add(tsbtn_Right);
 
-            // Selects the first direction on load, which also sets Operate to 0 and sends Escape.
+            // Selects the first direction on load, which also sets Operate to 1 and sends Escape.
             Form_ItemClick(tsbtn_Top, null);
         }
 
@@ -91,7 +91,7 @@ namespace RMEDraw.IsometricDrawing
         {
             ToolStripButton toolStripButton = o as ToolStripButton;
 
-            // Tag must be a numeric string ("0" to "3"); a non-numeric Tag makes Convert.ToInt32
+            // Tag must be a numeric string ("1" to "4"); a non-numeric Tag makes Convert.ToInt32
             // throw.
             Operate = Convert.ToInt32(toolStripButton.Tag);
 
@@ -229,7 +229,7 @@ namespace RMEDraw.IsometricDrawing
             this.tsbtn_Top.ImageTransparentColor = Color.Magenta;
             this.tsbtn_Top.Name = "tsbtn_Top";
             this.tsbtn_Top.Size = new Size(23, 22);
-            this.tsbtn_Top.Tag = "0";
+            this.tsbtn_Top.Tag = "1";
             this.tsbtn_Top.Text = "toolStripLabel1";
             this.tsbtn_Top.ToolTipText = "最右视图";
             this.tsbtn_Top.Click += this.Form_ItemClick;
@@ -243,7 +243,7 @@ namespace RMEDraw.IsometricDrawing
             this.tsbtn_Down.ImageTransparentColor = Color.Magenta;
             this.tsbtn_Down.Name = "tsbtn_Down";
             this.tsbtn_Down.Size = new Size(23, 22);
-            this.tsbtn_Down.Tag = "1";
+            this.tsbtn_Down.Tag = "2";
             this.tsbtn_Down.Text = "toolStripLabel1";
             this.tsbtn_Down.ToolTipText = "北立面图";
             this.tsbtn_Down.Click += this.Form_ItemClick;
@@ -257,7 +257,7 @@ namespace RMEDraw.IsometricDrawing
             this.tsbtn_Left.ImageTransparentColor = Color.Magenta;
             this.tsbtn_Left.Name = "tsbtn_Left";
             this.tsbtn_Left.Size = new Size(23, 22);
-            this.tsbtn_Left.Tag = "2";
+            this.tsbtn_Left.Tag = "3";
             this.tsbtn_Left.Text = "toolStripLabel1";
             this.tsbtn_Left.ToolTipText = "西立面图";
             this.tsbtn_Left.Click += this.Form_ItemClick;
@@ -271,7 +271,7 @@ namespace RMEDraw.IsometricDrawing
             this.tsbtn_Right.ImageTransparentColor = Color.Magenta;
             this.tsbtn_Right.Name = "tsbtn_Right";
             this.tsbtn_Right.Size = new Size(23, 22);
-            this.tsbtn_Right.Tag = "3";
+            this.tsbtn_Right.Tag = "4";
             this.tsbtn_Right.Text = "toolStripLabel12";
             this.tsbtn_Right.ToolTipText = "平立面图";
             this.tsbtn_Right.Click += this.Form_ItemClick;

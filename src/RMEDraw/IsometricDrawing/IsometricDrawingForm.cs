@@ -5,9 +5,7 @@ using System.Linq;
 using Autodesk.Revit.UI;
 using System;
 using System.Windows.Forms;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Runtime.CompilerServices;
 using View = Autodesk.Revit.DB.View;
 
@@ -63,9 +61,9 @@ namespace RMEDraw.IsometricDrawing
                 rbNotUseSetWord.Checked = true;
 
                 //x\y\z分别为复位默认数据
-                tbXScale.Text = "192";
-                tbYScale.Text = "192";
-                tbZScale.Text = "192";
+                tbXScale.Text = "1";
+                tbYScale.Text = "1";
+                tbZScale.Text = "1";
 
                 //生成视图比例默认选中第一项
                 cbbSetViewScaleVlaue.SelectedIndex = 0;
@@ -96,9 +94,9 @@ namespace RMEDraw.IsometricDrawing
             if (!CheckNumber(tbXScale) || !CheckNumber(tbYScale) || !CheckNumber(tbZScale))
             {
                 //数值重新复位
-                tbXScale.Text = "192";
-                tbYScale.Text = "192";
-                tbZScale.Text = "192";
+                tbXScale.Text = "1";
+                tbYScale.Text = "1";
+                tbZScale.Text = "1";
                 //提示
                 if (isTipMsg)
                 {
@@ -228,6 +226,15 @@ namespace RMEDraw.IsometricDrawing
             // Takes the number after the colon, e.g. "1:100" gives 100. The list only allows its
             // own items, so with nothing selected the text is empty and int.Parse throws.
             return int.Parse(cbbSetViewScaleVlaue.Text.Split(':').Last());
+        }
+
+        /// <summary>
+        /// 获取文字比例
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetDrawPipeTextSize()
+        {
+            return tbTextScale.Text;
         }
 
         /// <summary>
@@ -397,7 +404,7 @@ namespace RMEDraw.IsometricDrawing
             this.tbZScale.Prefix = "";
             this.tbZScale.Size = new System.Drawing.Size(24, 21);
             this.tbZScale.TabIndex = 9;
-            this.tbZScale.Text = "192";
+            this.tbZScale.Text = "1";
             // 
             // lblZ
             // 
@@ -427,7 +434,7 @@ namespace RMEDraw.IsometricDrawing
             this.tbYScale.Prefix = "";
             this.tbYScale.Size = new System.Drawing.Size(24, 21);
             this.tbYScale.TabIndex = 7;
-            this.tbYScale.Text = "192";
+            this.tbYScale.Text = "1";
             // 
             // lblY
             // 
@@ -457,7 +464,7 @@ namespace RMEDraw.IsometricDrawing
             this.tbXScale.Prefix = "";
             this.tbXScale.Size = new System.Drawing.Size(24, 21);
             this.tbXScale.TabIndex = 5;
-            this.tbXScale.Text = "192";
+            this.tbXScale.Text = "1";
             // 
             // lblX
             // 

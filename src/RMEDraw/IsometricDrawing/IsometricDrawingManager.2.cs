@@ -1,12 +1,9 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using WelviVio.Controls;
-using WelviVio.ProgressBar;
 using WelviVio.Revit;
 using RevitAuxiliaryTools.SelectFamilyInstace;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -45,7 +42,7 @@ namespace RMEDraw.IsometricDrawing
             {
                 // A fitting that also sits in a pipe line was already scaled in the loop above;
                 // scaling it again here would multiply its point by the axis scale twice.
-                if (!pipeLines.Any(c => c.Fitts.Any(d => d.ElementId == fittings[i].ElementId))) //由于在管道中的元件已经处理过点位，因此需要进行跳过
+                if (!pipeLines.Any(c => c.Fitts.Any(d => d.CheckIsSameElement(fittings[i].RepresentElement)))) //由于在管道中的元件已经处理过点位，因此需要进行跳过
                 {
                     Autodesk.Revit.DB.XYZ OldEP = fittings[i].ElementPt;
                     Autodesk.Revit.DB.XYZ NewEP = new Autodesk.Revit.DB.XYZ(OldEP.X * zoomScale.X, OldEP.Y * zoomScale.Y, OldEP.Z * zoomScale.Z);
@@ -264,10 +261,10 @@ namespace RMEDraw.IsometricDrawing
                     Element NewRepreElement = ConParners.Find(c => c is FamilyInstance);
                     if (OtherConElement != null && NewRepreElement != null)
                     {
-                        DrawPipeLineData Data = pipeLines.Find(c => c.Pipe.Id == OtherConElement.Id);
+                        DrawPipeLineData Data = pipeLines.Find(c => c.RepresentElement.Id == OtherConElement.Id);
                         if (Data != null)
                         {
-                            DrawFittData repreData = Data.Fitts.Find(c => c.ElementId == CheckedTag.ElementId);
+                            DrawFittData repreData = Data.Fitts.Find(c => c.CheckIsSameElement(CheckedTag.RepresentElement));
                             if (repreData != null)
                             {
                                 repreData.ResetRepElement(NewRepreElement);

@@ -1,13 +1,11 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using BranchRouting;
 using BranchStub;
-using HongYe.Controls;
-using HongYe.ProgressBar;
-using HongYe.Revit;
-using ProgressBarForm = HongYe.ProgressBar.ProgressBarForm;
+using WelviVio.Controls;
+using WelviVio.Revit;
+using ProgressBarForm = WelviVio.ProgressBar.ProgressBarForm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -180,22 +178,22 @@ namespace RMEDraw.IsometricDrawing
                 if (bHead)
                 {
                     var line1 = Line.CreateBound(realdtpt, otherpt2);
-                    pipedata.AddDetailLine(uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, line1));
+                    basedetailline.AddDetailLine(uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, line1));
                     var detl = uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, Line.CreateBound(checkpt, otherpt1 + Moveoffset));
-                    pipedata.AddDetailLine(detl);
+                    basedetailline.AddDetailLine(detl);
                     var line2 = Line.CreateBound(realdtpt, checkpt);
                     var MDCL2 = uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, line2);
                     MDCL2.LineStyle = GetDefaultLineStyle(MDCL2);
-                    pipedata.AddDetailLine(MDCL2);
-                    pipedata.DrawDetailLineList.Remove(basedetailpt);
+                    basedetailline.AddDetailLine(MDCL2);
+                    basedetailline.DrawDetailLineList.Remove(basedetailpt);
                     uiDocument.Document.DeleteElement(basedetailpt);
                 }
                 else
                 {
                     var line1 = Line.CreateBound(otherpt2, otherpt1 + Moveoffset);
-                    pipedata.DrawDetailLineList.Remove(basedetailpt);
+                    basedetailline.DrawDetailLineList.Remove(basedetailpt);
                     uiDocument.Document.DeleteElement(basedetailpt);
-                    pipedata.DrawDetailLineList.Add(uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, line1));
+                    basedetailline.DrawDetailLineList.Add(uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, line1));
                 }
 
                 var nll = new List<DetailCurve>();
@@ -221,10 +219,10 @@ namespace RMEDraw.IsometricDrawing
                     for (var i = 0; i < dtlt.Count; i++)
                     {
                         nll.Add(CopyDetailCurveWithOffset(dtlt[i], Moveoffset));
-                        pipedata.DrawDetailLineList.Remove(dtlt[i]);
+                        basedetailline.DrawDetailLineList.Remove(dtlt[i]);
                         uiDocument.Document.DeleteElement(dtlt[i]);
                     }
-                    pipedata.DrawDetailLineList.AddRange(nll);
+                    basedetailline.DrawDetailLineList.AddRange(nll);
                 }
                 uiDocument.Document.Regenerate();
                 transaction.Commit();

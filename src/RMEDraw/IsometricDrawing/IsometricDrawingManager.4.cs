@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using WelviVio.HVAC;
 using WelviVio.LIB;
-using WelviVio.ProgressBar;
 using WelviVio.Revit;
 using RevitAuxiliaryTools;
 using System;
@@ -358,7 +357,7 @@ namespace RMEDraw.IsometricDrawing
             {
                 // Find returns null when no detail-line group belongs to this pipe. The next line
                 // then throws.
-                var detailCurveGroup = detailLines.Find(a => a.FittElementId == o.RepresentElement.Id);
+                var detailCurveGroup = detailLines.Find(a => a.PipeLineData.RepresentElement.Id == o.RepresentElement.Id);
                 var detailLine = detailCurveGroup.DrawDetailLineList.Find(a => IsDetailLineEndpoint(a, s));
                 if (detailLine != null)
                 {

@@ -1,12 +1,9 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.UI;
-using HongYe.Controls;
-using HongYe.HVAC;
-using HongYe.LIB;
-using HongYe.ProgressBar;
-using HongYe.Revit;
+using WelviVio.Controls;
+using WelviVio.HVAC;
+using WelviVio.LIB;
+using WelviVio.Revit;
 using RevitAuxiliaryTools;
 using System;
 using System.Collections.Generic;
@@ -573,7 +570,7 @@ namespace RMEDraw.IsometricDrawing
                     for (int i = 0; i < drangDrawPipeDatas.Count; i++)
                     {
                         string notinfo = prefix + drangDrawPipeDatas[i].PipeDiameter;
-                        IsometricDetailLine isometricDetailLine = detailLines.Find((IsometricDetailLine icl) => { return icl.ComponentKey == drangDrawPipeDatas[i].ComponentKey; });
+                        IsometricDetailLine isometricDetailLine = detailLines.Find((IsometricDetailLine icl) => { return icl.PipeLineData == drangDrawPipeDatas[i]; });
                         bool needMarkValve = valveDataList.Contains(drangDrawPipeDatas[i]);
                         for (int j = 0; j < isometricDetailLine.DrawDetailLineList.Count; j++)
                         {

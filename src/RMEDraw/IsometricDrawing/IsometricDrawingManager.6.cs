@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
-using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.UI;
-using HongYe.LIB;
-using HongYe.ProgressBar;
-using HongYe.Revit;
-using HongYe.HVAC;
+using WelviVio.LIB;
+using WelviVio.Revit;
 using Autodesk.Revit.Exceptions;
-using Autodesk.Revit.DB.Mechanical;
 using System.Runtime.CompilerServices;
-using System.Drawing.Drawing2D;
 using Autodesk.Revit.Creation;
 
 namespace RMEDraw.IsometricDrawing
@@ -196,7 +189,7 @@ namespace RMEDraw.IsometricDrawing
                             // sits at BeginPt_y. The height gap is scaled by the view's Z axis
                             // factor.
                             double temp_level_ele = lvList_LevelMark[0].Elevation;
-                            HongYe.HVAC.CommonFont font = userSetting.GetFontSetting();
+                            WelviVio.HVAC.CommonFont font = userSetting.GetFontSetting();
                             XYZ AreaView = drawingForm.GetSetXYZAxisScale();
                             // The +2 leaves room on the bar for steps outside this loop.
                             progressForm.SetMaxValue(lvList_LevelMark.Count + 2);
@@ -278,7 +271,7 @@ namespace RMEDraw.IsometricDrawing
 
                     //静态立管的移位线为详图线,获取详图线信息
                     List<DetailCurve> detailCurves =
-                        detailLines.Find(x => x.LengthracingLineID == p.Id.IntegerValue).
+                        detailLines.Find(x => x.PipeLineData.RepresentElement.Id == p.Id).
                         DrawDetailLineList.Where(x => x.GetType() == typeof(DetailCurve)).ToList();
                     if (detailCurves != null && detailCurves.Count > 0)//标立管
                     {
@@ -309,7 +302,7 @@ namespace RMEDraw.IsometricDrawing
                     // Only one tag per distinct label text, placed on the shortest pipe carrying
                     // it.
                     DrawPipeLineData LayOnLine = item.Value.OrderBy(x => x.PipeLength).First();
-                    IsometricDetailLine layOnIDL = detailLines.Find(x => x.LengthracingLineID == LayOnLine.RepresentElement.Id.IntegerValue);
+                    IsometricDetailLine layOnIDL = detailLines.Find(x => x.PipeLineData.RepresentElement.Id == LayOnLine.RepresentElement.Id);
                     XYZ MarkPoint_temp = null;
                     Line LayOnLine_temp = IsometricDrawingTools.GetPipeElementLine(LayOnLine.RepresentElement);
                     XYZ pipeConPt_1 = LayOnLine_temp.GetEndPoint(0);
@@ -422,7 +415,7 @@ namespace RMEDraw.IsometricDrawing
             item.GetParameter(RevitParameterLibrary.En_MarkText).Set(MarkTxt);
 
             //计算文字长度
-            HongYe.HVAC.CommonFont font = userSetting.GetFontSetting();
+            WelviVio.HVAC.CommonFont font = userSetting.GetFontSetting();
             double MarkLength = StringTools.CalFontWidthAndHeight(MarkTxt
                 , font.Font, font.FontHeight, font.FontGWRotia, RevitVersion.Version)[0] / 304.8;
             item.GetParameter(RevitParameterLibrary.En_StandardText_Char_CN).Set(MarkLength);

@@ -3,23 +3,14 @@ using Assist;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using WelviVio.HVAC;
 using WelviVio.LIB;
 using WelviVio.Revit;
-using WelviVio.Revit.DeskUI;
-using QuickModel;
 using RevitAuxiliaryTools;
-using RevitAuxiliaryTools.Element;
-using RevitAuxiliaryTools.ImageTools;
-using RevitAuxiliaryTools.StatusConfig;
-using RevitAuxiliaryTools.ThroughRoofconfig;
-using RevitAuxiliaryTools.WorkSet;
 using RMEDraw.IsometricDrawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime;
 using System.Windows.Forms;
 #endregion
 namespace RMEDraw.IsometricDrawing
@@ -35,7 +26,7 @@ namespace RMEDraw.IsometricDrawing
         void MarkWordOnPipeLine()
         {
             //获取需标记的管路数据
-            List<CrossTargetData> lstFinalCrossDatas = GetLongestPipes();
+            List<DrawPipeLineData> lstFinalCrossDatas = GetLongestPipes();
             //获取管路类型代号文字
             string strPipeTag = ResolvePipeWord(uiDocument.Document);
             //如果不为空或空格
@@ -43,20 +34,19 @@ namespace RMEDraw.IsometricDrawing
             {
                 // All labels go in one transaction, so they are committed, and undone, as a single
                 // step.
-                using (Transaction tran = new Transaction(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3392)))
+                using (Transaction tran = new Transaction(uiDocument.Document, GuidStringDictionary.GetString(3392)))
                 {
                     tran.Start();
                     //获取管路上的字的族类型
-                    AnnotationSymbolType tSymbolType = LoadAnnotationSymbolType(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3432), "");
+                    AnnotationSymbolType tSymbolType = LoadAnnotationSymbolType(uiDocument.Document, GuidStringDictionary.GetString(3432), "");
                     if (tSymbolType != null)
                     {
                         //遍历放置标记
                         for (int j = 0; j < lstFinalCrossDatas.Count; j++)
                         {
-                            // Each marked run needs a drawn-line record whose PipeData matches its
-                            // TextPointLine. Every line in that record's list is then considered
-                            // for a label.
-                            List<DetailCurve> lstDetail = detailLines.Find(d => d.PipeData == lstFinalCrossDatas[j].TextPointLine).DrawDetailLineList;
+                            // Each marked run needs a drawn-line record whose PipeLineData is that
+                            // run. Every line in that record's list is then considered for a label.
+                            List<DetailCurve> lstDetail = detailLines.Find(d => d.PipeLineData == lstFinalCrossDatas[j]).DrawDetailLineList;
                             for (int a = 0; a < lstDetail.Count; a++)
                             {
                                 // Only lines for which this check returns false get a label. The
@@ -88,7 +78,7 @@ namespace RMEDraw.IsometricDrawing
                                     // The tag text is written only if the family has this
                                     // parameter. Otherwise the label is placed with its default
                                     // text.
-                                    Parameter tPara = tAnno.GetParameter(AuxiliaryStringTools.GetStaticValue(3452));
+                                    Parameter tPara = tAnno.GetParameter(GuidStringDictionary.GetString(3452));
                                     if (tPara != null)
                                     {
                                         tPara.Set(strPipeTag);
@@ -134,7 +124,7 @@ namespace RMEDraw.IsometricDrawing
                 //剔除无效字符
                 if (!string.IsNullOrWhiteSpace(strSystem))
                 {
-                    strSystem = strSystem.Replace(AuxiliaryStringTools.GetStaticValue(3464), "").Replace(AuxiliaryStringTools.GetStaticValue(1852), "");
+                    strSystem = strSystem.Replace(GuidStringDictionary.GetString(3464), "").Replace(GuidStringDictionary.GetString(1852), "");
                 }
             }
             return strSystem;
@@ -149,11 +139,11 @@ namespace RMEDraw.IsometricDrawing
             //如果不为空或空格
             if (!string.IsNullOrWhiteSpace(strSys))
             {
-                using (Transaction tran = new Transaction(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3476)))
+                using (Transaction tran = new Transaction(uiDocument.Document, GuidStringDictionary.GetString(3476)))
                 {
                     tran.Start();
                     //放置标记
-                    AnnotationSymbolType tSymbolType = LoadAnnotationSymbolType(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3500), "");
+                    AnnotationSymbolType tSymbolType = LoadAnnotationSymbolType(uiDocument.Document, GuidStringDictionary.GetString(3500), "");
                     if (tSymbolType != null)
                     {
                         //根据视图比例计算标记的半宽
@@ -161,7 +151,7 @@ namespace RMEDraw.IsometricDrawing
                         // The maximum is two more than the number of runs, so the bar is not full
                         // after the loop alone.
                         progressForm.SetMaxValue(pipeLines.Count + 2);
-                        progressForm.Text = AuxiliaryStringTools.GetStaticValue(3524);
+                        progressForm.Text = GuidStringDictionary.GetString(3524);
                         //遍历放置
                         for (int i = 0; i < pipeLines.Count; i++)
                         {
@@ -185,12 +175,12 @@ namespace RMEDraw.IsometricDrawing
                                 {
                                     XYZ tInsPoint = GetLabelPoint(pipeLines[i], tFittData, dlength);
                                     AnnotationSymbol tAnno = uiDocument.Document.Create.NewFamilyInstance(tInsPoint, tSymbolType, uiDocument.ActiveView) as AnnotationSymbol;
-                                    Parameter tPara1 = tAnno.GetParameter(AuxiliaryStringTools.GetStaticValue(3550));
+                                    Parameter tPara1 = tAnno.GetParameter(GuidStringDictionary.GetString(3550));
                                     if (tPara1 != null)
                                     {
                                         tPara1.Set(strSys);
                                     }
-                                    tPara1 = tAnno.GetParameter(AuxiliaryStringTools.GetStaticValue(3556));
+                                    tPara1 = tAnno.GetParameter(GuidStringDictionary.GetString(3556));
                                     if (tPara1 != null)
                                     {
                                         tPara1.Set(strStart);
@@ -237,22 +227,22 @@ namespace RMEDraw.IsometricDrawing
             //取得视图名称 
             string strViewName = draftingView.Name;
             //放置标签
-            using (Transaction tran = new Transaction(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3562)))
+            using (Transaction tran = new Transaction(uiDocument.Document, GuidStringDictionary.GetString(3562)))
             {
                 tran.Start();
                 //获取视图名称标注族类型
-                AnnotationSymbolType ViewNameSymbolType = LoadAnnotationSymbolType(uiDocument.Document, AuxiliaryStringTools.GetStaticValue(3616), "");
+                AnnotationSymbolType ViewNameSymbolType = LoadAnnotationSymbolType(uiDocument.Document, GuidStringDictionary.GetString(3616), "");
                 if (ViewNameSymbolType != null)
                 {
                     // The title is placed in the active view. This assumes the drafting view whose
                     // name is used here is the active one.
                     AnnotationSymbol tViewNameAnno = uiDocument.Document.Create.NewFamilyInstance(txtPt, ViewNameSymbolType, uiDocument.ActiveView) as AnnotationSymbol;
-                    Parameter tPara = tViewNameAnno.GetParameter(AuxiliaryStringTools.GetStaticValue(3632));
+                    Parameter tPara = tViewNameAnno.GetParameter(GuidStringDictionary.GetString(3632));
                     if (tPara != null)
                     {
                         tPara.Set(strViewName);
                     }
-                    tPara = tViewNameAnno.GetParameter(AuxiliaryStringTools.GetStaticValue(3286));
+                    tPara = tViewNameAnno.GetParameter(GuidStringDictionary.GetString(3286));
                     if (tPara != null)
                     {
                         CommonFont tCFont = userSetting.GetFontSetting();

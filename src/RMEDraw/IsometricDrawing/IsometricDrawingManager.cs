@@ -4,11 +4,11 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using AuxiliaryTools;
-using HongYe.Controls;
-using HongYe.HVAC;
-using HongYe.LIB;
-using HongYe.ProgressBar;
-using HongYe.Revit;
+using WelviVio.Controls;
+using WelviVio.HVAC;
+using WelviVio.LIB;
+using WelviVio.ProgressBar;
+using WelviVio.Revit;
 using QuickModel.LegendTrans;
 using System;
 using System.Collections.Generic;
@@ -71,7 +71,7 @@ namespace RMEDraw.IsometricDrawing
                     {
                         DeleteDraftingView();
                         IsometricDrawingCMD.SendMessage(revitWindowHandle.Handle,
-                            7U, new IntPtr(0), new IntPtr(0));
+                            7, new IntPtr(0), new IntPtr(0));
                     }
                     break;
                 case DialogResult.Abort:
@@ -171,7 +171,7 @@ namespace RMEDraw.IsometricDrawing
             var allpoints = new List<XYZ>();
             for (int a = 0; a < pipeLines.Count; a++)
             {
-                allpoints.AddRange(pipeLines[a].Fitts.Select(o => o.DrawPos.Pos));
+                allpoints.AddRange(pipeLines[a].Fitts.Select(o => o.DrawPt));
             }
             // First throws if no pipe contributed a fitting point; the lowest Y is the base that
             // MarkLevel measures from.
@@ -561,7 +561,7 @@ namespace RMEDraw.IsometricDrawing
             var re = new List<DrawFittData>();
             for (int i = 0; i < pipeLines.Count; i++)
             {
-                re.AddRange(pipeLines[i].Fitts.Where(o => o.FittingIsNoNullAndHavePipeUse));
+                re.AddRange(pipeLines[i].Fitts.Where(o => o.RepresentElement != null));
             }
             progressForm.RefreshProgressBar();
             FittingIndexMatcher matcher = new FittingIndexMatcher();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
-using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using WelviVio.Revit;
 
@@ -13,6 +11,49 @@ namespace RMEDraw.IsometricDrawing
     //一键绘制专用的管理类
     public partial class IsometricDrawingManager
     {
+        /// <summary>
+        /// 判断管件数据是否代表fittings中指定序号的构件
+        /// </summary>
+        private class FittingIndexMatcher
+        {
+            private IsometricDrawingManager owner;
+
+            public IsometricDrawingManager Owner
+            {
+                get
+                {
+                    return owner;
+                }
+                set
+                {
+                    owner = value;
+                }
+            }
+
+            private int index;
+
+            public int Index
+            {
+                get
+                {
+                    return index;
+                }
+                set
+                {
+                    index = value;
+                }
+            }
+
+            /// <summary>
+            /// 是否与Owner的fittings[Index]为同一构件
+            /// </summary>
+            /// <param name="data"></param>
+            /// <returns></returns>
+            public bool IsRepresentingSameElement(DrawFittData data)
+            {
+                return data.CheckIsSameElement(this.Owner.fittings[this.Index].RepresentElement);
+            }
+        }
     }
 
     #region 一键绘制专门的类
@@ -80,6 +121,36 @@ namespace RMEDraw.IsometricDrawing
             }
         }
 
+        // 是否由管道连接件生成
+        private bool iscon = false;
+
+        public bool IsCon
+        {
+            get
+            {
+                return iscon;
+            }
+            set
+            {
+                iscon = value;
+            }
+        }
+
+        // 对应的管件数据
+        private List<DrawFittData> corrfitts = new List<DrawFittData>();
+
+        public List<DrawFittData> CorrFitts
+        {
+            get
+            {
+                return corrfitts;
+            }
+            set
+            {
+                corrfitts = value;
+            }
+        }
+
         // 和构件中心对应的是否是标高切割点？
         private bool isbelevelbreak = false;
 
@@ -135,6 +206,7 @@ namespace RMEDraw.IsometricDrawing
             // returns false.
             this.ElementPt = cc.Origin;
             this.DrawPt = null;
+            this.IsCon = true;
         }
 
         /// <summary>
@@ -295,6 +367,16 @@ namespace RMEDraw.IsometricDrawing
         }
 
         /// <summary>
+        /// 详图线是否为本对象绘制
+        /// </summary>
+        /// <param name="id"></param>
+        /// <returns></returns>
+        public bool IsMineDrawDetailLine(ElementId id)
+        {
+            return this.DrawDetailLineList != null && this.DrawDetailLineList.Any(o => o.Id == id);
+        }
+
+        /// <summary>
         /// 获得原始的Detailcurve的list
         /// </summary>
         /// <returns></returns>
@@ -354,6 +436,23 @@ namespace RMEDraw.IsometricDrawing
             set
             {
                 crosspt = value;
+            }
+        }
+
+        /// <summary>
+        /// 发现交叉时所检查的线
+        /// </summary>
+        private Autodesk.Revit.DB.Line crossLin;
+
+        public Autodesk.Revit.DB.Line CrossLin
+        {
+            get
+            {
+                return crossLin;
+            }
+            set
+            {
+                crossLin = value;
             }
         }
 
@@ -453,6 +552,116 @@ namespace RMEDraw.IsometricDrawing
             // Picking by reference, such as faces or edges, is always refused; only whole elements
             // can be picked.
             return false;
+        }
+    }
+    #endregion
+
+    #region 管道过滤器
+    public class PipeFilter : ISelectionFilter
+    {
+        public bool AllowElement(Element elem)
+        {
+            return elem is Pipe;
+        }
+
+        public bool AllowReference(Reference reference, XYZ position)
+        {
+            return false;
+        }
+    }
+    #endregion
+
+    #region 系统构件过滤
+    public class PipingSystemFilter
+    {
+        //所属系统
+        private PipingSystem pipingSystem;
+
+        public PipingSystem PipingSystem
+        {
+            get
+            {
+                return pipingSystem;
+            }
+            set
+            {
+                pipingSystem = value;
+            }
+        }
+
+        //标高阈值
+        private double elevationThreshold;
+
+        public double ElevationThreshold
+        {
+            get
+            {
+                return elevationThreshold;
+            }
+            set
+            {
+                elevationThreshold = value;
+            }
+        }
+
+        /// <summary>
+        /// 管道是否属于该系统
+        /// </summary>
+        /// <param name="elem"></param>
+        /// <returns></returns>
+        public bool IsAllowedPipingElement(Element elem)
+        {
+            return IsometricDrawingTools.CheckElementIsAllowSelectSys(this.PipingSystem, elem);
+        }
+
+        /// <summary>
+        /// 构件是否属于该系统
+        /// </summary>
+        /// <param name="elem"></param>
+        /// <returns></returns>
+        public bool IsSelectableElement(Element elem)
+        {
+            return IsometricDrawingTools.CheckElementIsAllowSelectSys(this.PipingSystem, elem);
+        }
+
+        /// <summary>
+        /// 标高是否高于阈值
+        /// </summary>
+        /// <param name="level"></param>
+        /// <returns></returns>
+        public bool IsAboveElevation(Level level)
+        {
+            return level.Elevation > this.ElevationThreshold;
+        }
+    }
+    #endregion
+
+    #region 构件Id比较
+    public class ElementIdMatcher
+    {
+        //参照构件
+        private Element referenceElement;
+
+        public Element ReferenceElement
+        {
+            get
+            {
+                return referenceElement;
+            }
+            set
+            {
+                referenceElement = value;
+            }
+        }
+
+        /// <summary>
+        /// 是否与参照构件Id相同
+        /// </summary>
+        /// <param name="elem"></param>
+        /// <returns></returns>
+        public bool IsSameElementId(Element elem)
+        {
+            return elem.Id == this.ReferenceElement.Id;
         }
     }
     #endregion

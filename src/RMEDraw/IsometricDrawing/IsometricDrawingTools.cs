@@ -508,7 +508,7 @@ namespace RMEDraw.IsometricDrawing
                     {
                         if (JudgeTwoLineIsCross(GetDetailCurveLine(targetDClist[j]), checkline, out CrossPt))
                         {
-                            CrossPipelineDatalist.Add(new CrossTargetData() { CrossDC = targetDClist[j], CrossOtherIsoDetailData = AllIsoDataList[i], CrossPt = CrossPt });
+                            CrossPipelineDatalist.Add(new CrossTargetData() { CrossDC = targetDClist[j], CrossOtherIsoDetailData = AllIsoDataList[i], CrossPt = CrossPt, CrossLin = checkline });
                         }
                     }
                 }
@@ -722,6 +722,30 @@ namespace RMEDraw.IsometricDrawing
             // A line counts as dashed by the name of its line style, the same category that
             // CreatLineStyle sets up.
             return dc.LineStyle.Name.Contains("<文字内容隐藏线>");
+        }
+
+        /// <summary>
+        /// 检查两条线是否为同一条线（端点相同，方向不限）
+        /// </summary>
+        /// <param name="o"></param>
+        /// <param name="s"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsSameLine(Line o, Line s)
+        {
+            XYZ o1 = o.GetEndPoint(0), o2 = o.GetEndPoint(1), s1 = s.GetEndPoint(0), s2 = s.GetEndPoint(1);
+            return (o1.IsAlmostEqualTo(s1) && o2.IsAlmostEqualTo(s2)) || (o1.IsAlmostEqualTo(s2) && o2.IsAlmostEqualTo(s1));
+        }
+
+        /// <summary>
+        /// 检查线样式是否为本程序创建的文字内容隐藏线样式
+        /// </summary>
+        /// <param name="style"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsProSystemStyle(Element style)
+        {
+            return style != null && style.Name == "<文字内容隐藏线>";
         }
 
         /// <summary>
