@@ -91,7 +91,7 @@ namespace RMEDraw.Tests
         }
 
         /// <summary>Runs the command on the model while the steps act, one after another, each when it can.</summary>
-        public static Session Run(string modelText, params Func<Session, bool>[] steps)
+        public static Session Run(string modelText, params Func<Session, Action>[] steps)
         {
             var session = new Session { UiDoc = Open(modelText) };
             Drive(session, steps, () =>
@@ -103,9 +103,10 @@ namespace RMEDraw.Tests
         }
 
         /// <summary>Runs the body on the UI thread with a timer that closes message boxes (keeping their texts) and performs the steps.</summary>
-        public static void Drive(Session session, Func<Session, bool>[] steps, Action body)
+        public static void Drive(Session session, Func<Session, Action>[] steps, Action body)
         {
-            var pending = new Queue<Func<Session, bool>>(steps);
+            var pending = new Queue<Func<Session, Action>>(steps);
+            bool busy = false;
             TextWriter console = Console.Out;
             var output = new StringWriter();
             OnUi(() =>
@@ -119,7 +120,18 @@ namespace RMEDraw.Tests
                         session.Messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
                         f.Close();
                     }
-                    if (pending.Count > 0 && pending.Peek()(session)) pending.Dequeue();
+                    // A step acts after this tick returns (the host's timer doesn't tick again inside its own
+                    // handler, and a click may open a nested message loop); the next step waits for it.
+                    if (busy || pending.Count == 0) return;
+                    Action act = pending.Peek()(session);
+                    if (act == null) return;
+                    pending.Dequeue();
+                    busy = true;
+                    main.BeginInvoke((Action)(() =>
+                    {
+                        try { act(); }
+                        finally { busy = false; }
+                    }));
                 };
                 Console.SetOut(output);
                 timer.Start();
@@ -141,38 +153,30 @@ namespace RMEDraw.Tests
         public static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
 
         /// <summary>Acts on the settings dialog once it shows.</summary>
-        public static Func<Session, bool> Dialog(Action<IsometricDrawingForm> act) => s =>
+        public static Func<Session, Action> Dialog(Action<IsometricDrawingForm> act) => s =>
         {
             IsometricDrawingForm form = Visible<IsometricDrawingForm>();
-            if (form == null) return false;
-            act(form);
-            return true;
+            return form == null ? null : (Action)(() => act(form));
         };
 
         /// <summary>Confirms the dialog with its "完成" button, after choosing the zone's radio button.</summary>
-        public static Func<Session, bool> Confirm(string zone = "rbAllSys") => Dialog(f =>
+        public static Func<Session, Action> Confirm(string zone = "rbAllSys") => Dialog(f =>
         {
             Find<RadioButton>(f, zone).Checked = true;
             Find<Button>(f, "btnWalk").PerformClick();
         });
 
-        public static Func<Session, bool> Answer(string line) => s =>
-        {
-            s.Answers.Add(line);
-            return true;
-        };
+        public static Func<Session, Action> Answer(string line) => s => () => s.Answers.Add(line);
 
         /// <summary>Clicks the floating toolbar's button (1 to 4) once the toolbar shows.</summary>
-        public static Func<Session, bool> Toolbar(int button) => s =>
+        public static Func<Session, Action> Toolbar(int button) => s =>
         {
             CheckDrawForm form = Visible<CheckDrawForm>();
-            if (form == null) return false;
-            Find<ToolStrip>(form, "toolStrip").Items[button - 1].PerformClick();
-            return true;
+            return form == null ? null : (Action)(() => Find<ToolStrip>(form, "toolStrip").Items[button - 1].PerformClick());
         };
 
         /// <summary>Waits until the condition holds.</summary>
-        public static Func<Session, bool> When(Func<Session, bool> condition) => condition;
+        public static Func<Session, Action> When(Func<Session, bool> condition) => s => condition(s) ? () => { } : (Action)null;
 
         public static string F(XYZ p) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###}", p.X, p.Y);
 
