@@ -25,7 +25,9 @@ namespace RMEDraw.Tests
     {
         public readonly BlockingCollection<string> Answers = new BlockingCollection<string>();
         public readonly List<string> Messages = new List<string>();
-        public string Output;
+        internal readonly StringWriter Printed = new StringWriter();
+        /// <summary>What the run has printed so far.</summary>
+        public string Output => Printed.ToString();
         public UIDocument UiDoc;
         public Result Result;
         public Document Doc => UiDoc.Document;
@@ -108,7 +110,6 @@ namespace RMEDraw.Tests
             var pending = new Queue<Func<Session, Action>>(steps);
             bool busy = false;
             TextWriter console = Console.Out;
-            var output = new StringWriter();
             OnUi(() =>
             {
                 Autodesk.Revit.UI.Selection.Selection.Input = new AnswerReader(session.Answers);
@@ -133,7 +134,7 @@ namespace RMEDraw.Tests
                         finally { busy = false; }
                     }));
                 };
-                Console.SetOut(output);
+                Console.SetOut(session.Printed);
                 timer.Start();
                 try { body(); }
                 finally
@@ -144,7 +145,6 @@ namespace RMEDraw.Tests
                 }
                 return 0;
             });
-            session.Output = output.ToString();
             Assert.True(pending.Count == 0, "steps left undone: " + pending.Count + "; result " + session.Result + "; messages: " + string.Join(" | ", session.Messages) + "; output: " + session.Output);
         }
 

@@ -139,8 +139,8 @@ namespace RMEDraw.IsometricDrawing
                             foreach (DrawFittData fitt in pipeLines[i].Fitts)
                             {
                                 // A fixture shared by several runs gets only one note. Fixtures
-                                // are matched by element id across all runs.
-                                if (IsOfCategory(fitt, BuiltInCategory.OST_PlumbingFixtures) && !markedFittDatas.Exists((DrawFittData f) => { return f.RepresentElement.Id.IntegerValue == fitt.RepresentElement.Id.IntegerValue; }))
+                                // are matched by element id, connected or fake-connected, across all runs.
+                                if (IsOfCategory(fitt, BuiltInCategory.OST_PlumbingFixtures) && !markedFittDatas.Exists((DrawFittData f) => { return IsSameFitting(f, fitt); }))
                                 {
                                     // The note is pushed along the pipe direction by half the
                                     // symbol height, so it does not sit on top of the fixture
