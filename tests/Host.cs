@@ -175,10 +175,47 @@ namespace RMEDraw.Tests
             return form == null ? null : (Action)(() => Find<ToolStrip>(form, "toolStrip").Items[button - 1].PerformClick());
         };
 
+        /// <summary>Waits until the prompt has been printed so many times.</summary>
+        public static Func<Session, Action> Prompted(string prompt, int times) =>
+            When(s => System.Text.RegularExpressions.Regex.Matches(s.Output, prompt).Count >= times);
+
+        /// <summary>Once the toolbar shows, picks the drawn line with these ends at the point "x y z".</summary>
+        public static Func<Session, Action> PickLine(string ends, string at) => s =>
+        {
+            DetailCurve line = Visible<CheckDrawForm>() == null ? null : s.Lines(s.UiDoc.ActiveView).FirstOrDefault(l => Ends(l) == ends);
+            return line == null ? null : (Action)(() => s.Answers.Add(line.Id + " " + at));
+        };
+
+        private static void Raise(Control control, string handler, EventArgs e) =>
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+
+        /// <summary>Moves the cursor over the main window to the model point of the active view.</summary>
+        public static Func<Session, Action> MoveCursor(double x, double y) => s => () =>
+        {
+            UIView v = s.UiDoc.GetOpenUIViews().First(u => u.ViewId == s.UiDoc.ActiveView.Id);
+            IList<XYZ> c = v.GetZoomCorners();
+            Autodesk.Revit.DB.Rectangle r = v.GetWindowRectangle();
+            int px = (int)Math.Round(r.Left + (x - c[0].X) / (c[1].X - c[0].X) * (r.Right - r.Left));
+            int py = (int)Math.Round(r.Top + (c[1].Y - y) / (c[1].Y - c[0].Y) * (r.Bottom - r.Top));
+            Raise(main, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, px, py, 0));
+        };
+
+        /// <summary>Types a length into the jig's popup and presses Enter.</summary>
+        public static Func<Session, Action> TypeLength(string millimetres) => s =>
+        {
+            var popup = Visible<RevitAuxiliaryTools.DrawJig.PromptDialog>();
+            return popup == null ? null : (Action)(() =>
+            {
+                TextBox box = popup.Controls.OfType<TextBox>().Single();
+                box.Text = millimetres;
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+            });
+        };
+
         /// <summary>Waits until the condition holds.</summary>
         public static Func<Session, Action> When(Func<Session, bool> condition) => s => condition(s) ? () => { } : (Action)null;
 
-        public static string F(XYZ p) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###}", p.X, p.Y);
+        public static string F(XYZ p) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.###},{1:0.###}", p.X + 0.0, p.Y + 0.0);
 
         public static string Ends(DetailCurve c) => F(c.GeometryCurve.GetEndPoint(0)) + ">" + F(c.GeometryCurve.GetEndPoint(1));
 
