@@ -5,9 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using WelviVio.LIB;
 using WelviVio.Revit;
-using Autodesk.Revit.Exceptions;
 using System.Runtime.CompilerServices;
-using Autodesk.Revit.Creation;
 
 namespace RMEDraw.IsometricDrawing
 {

@@ -6,12 +6,10 @@ using Autodesk.Revit.UI;
 using WelviVio.HVAC;
 using WelviVio.LIB;
 using WelviVio.Revit;
-using RevitAuxiliaryTools;
 using RMEDraw.IsometricDrawing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 #endregion
 namespace RMEDraw.IsometricDrawing
 {
