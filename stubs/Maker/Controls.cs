@@ -17,7 +17,7 @@ namespace WelviVio.Controls
 
     public enum NumberType { No = 0, Int = 1 }
     public enum InputSelection { No = 0, Decimal = 1 }
-    public enum SymbolSelect { No = 0, Positive = 1, Negative = 2 }
+    public enum SymbolSelect { No = 0, Negative = 2 }
 
     public class MostValue
     {

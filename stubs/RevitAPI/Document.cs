@@ -63,7 +63,7 @@ namespace Autodesk.Revit.DB
         public void SetLineWeight(int weight, GraphicsStyleType type) => LineWeight = weight;
     }
 
-    public enum GraphicsStyleType { Projection = 0, Cut = 1 }
+    public enum GraphicsStyleType { Projection = 0 }
 
     public class CategoryNameMap : IEnumerable<Category>
     {
@@ -150,7 +150,7 @@ namespace Autodesk.Revit.DB
 
     public class ElementType : Element { }
 
-    public enum TransactionStatus { Uninitialized = 0, Started = 1, Committed = 3, RolledBack = 4 }
+    public enum TransactionStatus { Started = 1, Committed = 3, RolledBack = 4 }
 
     /// <summary>What is created and deleted between Start and Commit is kept; disposing without Commit undoes it.</summary>
     public class Transaction : IDisposable

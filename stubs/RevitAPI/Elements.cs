@@ -34,7 +34,7 @@ namespace Autodesk.Revit.DB
         public Curve Curve { get; }
     }
 
-    public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Physical = 19 }
+    public enum ConnectorType { End = 1 }
 
     public class ConnectorSet : IEnumerable<Connector>
     {
@@ -94,7 +94,7 @@ namespace Autodesk.Revit.DB
         public ConnectorManager ConnectorManager { get; } = new ConnectorManager();
     }
 
-    public enum PartType { Undefined = 0, Elbow = 5, Tee = 6, Cross = 8, Transition = 7, Union = 9 }
+    public enum PartType { Undefined = 0, Elbow = 5, Tee = 6 }
 
     public class MechanicalFitting : MEPModel
     {
@@ -163,7 +163,7 @@ namespace Autodesk.Revit.DB
         public double Elevation { get; internal set; }
     }
 
-    public enum ViewType { Undefined = 0, FloorPlan = 1, EngineeringPlan = 115, CeilingPlan = 2, Elevation = 3, ThreeD = 4, DraftingView = 10, Section = 117 }
+    public enum ViewType { FloorPlan = 1, ThreeD = 4, DraftingView = 10, Section = 117 }
 
     public enum ViewFamily { Invalid = 0, Drafting = 108 }
 
@@ -182,7 +182,7 @@ namespace Autodesk.Revit.DB
         public XYZ UpDirection => XYZ.BasisY;
     }
 
-    public enum PlanViewPlane { TopClipPlane = 0, CutPlane = 1, BottomClipPlane = 2, UnderlayBottom = 3, ViewDepthPlane = 4 }
+    public enum PlanViewPlane { TopClipPlane = 0, BottomClipPlane = 2 }
 
     public class PlanViewRange
     {
@@ -225,7 +225,7 @@ namespace Autodesk.Revit.DB
 
     public class DetailLine : DetailCurve { }
 
-    public enum LinePatternSegmentType { Dash = 0, Space = 1, Dot = 2 }
+    public enum LinePatternSegmentType { Dash = 0, Space = 1 }
 
     public class LinePatternSegment
     {
@@ -240,17 +240,12 @@ namespace Autodesk.Revit.DB
         public LinePattern(string name) { Name = name; }
         public string Name { get; }
         public void SetSegments(IList<LinePatternSegment> segments) => this.segments = segments.ToList();
-        public IList<LinePatternSegment> GetSegments() => segments.ToList();
     }
 
     public class LinePatternElement : Element
     {
-        private LinePattern pattern;
-
         public static LinePatternElement Create(Document document, LinePattern linePattern) =>
-            document.AddElement(new LinePatternElement { Name = linePattern.Name, pattern = linePattern });
-
-        public LinePattern GetLinePattern() => pattern;
+            document.AddElement(new LinePatternElement { Name = linePattern.Name });
     }
 
     public class RevitLinkInstance : Instance

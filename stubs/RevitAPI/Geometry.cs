@@ -27,7 +27,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator /(XYZ a, double d) => new XYZ(a.X / d, a.Y / d, a.Z / d);
 
         public XYZ Add(XYZ o) => this + o;
-        public XYZ Subtract(XYZ o) => this - o;
         public XYZ Multiply(double d) => this * d;
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
@@ -66,7 +65,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", X, Y, Z);
     }
 
-    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
+    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Equal = 64 }
 
     public class IntersectionResult
     {

@@ -34,8 +34,8 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
-    public enum JournalingMode { UsingCommandData = 0, NoCommandData = 1 }
+    public enum TransactionMode { Manual = 1 }
+    public enum JournalingMode { UsingCommandData = 0 }
     public enum RegenerationOption { Manual = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -50,7 +50,7 @@ namespace Autodesk.Revit.Attributes
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum Result { Failed = -1, Succeeded = 0 }
 
     public class ElementSet { }
 
@@ -157,7 +157,7 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing = 0, Element = 1, PointOnElement = 2, Edge = 3, Face = 4 }
+    public enum ObjectType { Element = 1 }
 
     public interface ISelectionFilter
     {

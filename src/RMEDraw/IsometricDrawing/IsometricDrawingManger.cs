@@ -621,7 +621,7 @@ namespace RMEDraw.IsometricDrawing
         /// <returns></returns>
         public bool IsSelectableElement(Element elem)
         {
-            return IsometricDrawingTools.CheckElementIsAllowSelectSys(this.PipingSystem, elem);
+            return IsAllowedPipingElement(elem);
         }
 
         /// <summary>
