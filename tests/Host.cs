@@ -212,6 +212,24 @@ namespace RMEDraw.Tests
             });
         };
 
+        /// <summary>Once the toolbar shows, watches for the next progress window and presses its Stop button as soon as it opens.</summary>
+        public static Func<Session, Action> StopNextProgress() => s => Visible<CheckDrawForm>() == null ? null : (Action)(() =>
+        {
+            var seen = Application.OpenForms.OfType<WelviVio.ProgressBar.ProgressBarForm>().ToList();
+            new Thread(() =>
+            {
+                for (int i = 0; i < 20000; i++, Thread.Sleep(1))
+                {
+                    Form next;
+                    try { next = Application.OpenForms.OfType<WelviVio.ProgressBar.ProgressBarForm>().FirstOrDefault(f => !seen.Contains(f)); }
+                    catch (InvalidOperationException) { continue; }
+                    if (next == null) continue;
+                    next.BeginInvoke((Action)(() => next.Controls.OfType<Button>().Single(b => b.Text == "Stop").PerformClick()));
+                    return;
+                }
+            }) { IsBackground = true }.Start();
+        });
+
         /// <summary>Waits until the condition holds.</summary>
         public static Func<Session, Action> When(Func<Session, bool> condition) => s => condition(s) ? () => { } : (Action)null;
 

@@ -140,10 +140,15 @@ namespace RMEDraw.Tests
             Assert.Equal(Result.Succeeded, escaped.Result);
             Assert.Empty(escaped.Drawings);
 
-            // The toolbar's third button stops: the half-made drawing is deleted and the plan is active again.
+            // The toolbar's third button, or Stop on the progress window while the marks are placed, deletes the
+            // half-made drawing and makes the plan active again.
             Session stopped = Run(Models.Water, Confirm(), Answer("101"), Toolbar(3));
             Assert.Empty(stopped.Drawings);
             Assert.Equal(10, stopped.UiDoc.ActiveView.Id.IntegerValue);
+            Session stoppedMarking = Run(Models.Water, Confirm(), Answer("101"), StopNextProgress(), Toolbar(4));
+            Assert.Equal(Result.Succeeded, stoppedMarking.Result);
+            Assert.Empty(stoppedMarking.Drawings);
+            Assert.Equal(10, stoppedMarking.UiDoc.ActiveView.Id.IntegerValue);
         }
     }
 }

@@ -235,6 +235,9 @@ namespace Autodesk.Revit.UI.Selection
 
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
+            // Lines drawn in the active view have no id the user could know: they are listed, as the screen would show them.
+            foreach (CurveElement c in new FilteredElementCollector(uidoc.Document, uidoc.ActiveView.Id).OfType<CurveElement>().Where(selectionFilter.AllowElement))
+                Console.WriteLine("  {0}: {1} -> {2}", c.Id, c.GeometryCurve.GetEndPoint(0), c.GeometryCurve.GetEndPoint(1));
             while (true)
             {
                 string[] parts = ReadAnswer(statusPrompt + " [element id, optionally x y z; esc cancels]").Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
