@@ -57,6 +57,17 @@ namespace RMEDraw.Tests
         }
 
         [Fact]
+        public void PlanPickRefusesVerticalLinesAndLineEnds()
+        {
+            ForgetSettings();
+            Session s = Run(Models.Water, Confirm(), Answer("101"), Prompted("str695", 1),
+                PickLine("20,0>20,10", "20 5 0"), PickLine("10,0>12.5,2.5", "10 0 0"), Prompted("str695", 2), Toolbar(4));
+            Assert.Contains("can't be picked here; pick again", s.Output);
+            Assert.Equal("str735", Assert.Single(s.Messages));
+            Assert.Contains("10,0>12.5,2.5", s.Lines(Assert.Single(s.Drawings)).Select(Ends));
+        }
+
+        [Fact]
         public void RouteJigSnapsToFiveDegreesAndDashesItsGuide()
         {
             var uidoc = Open(Models.Water);
