@@ -168,8 +168,8 @@ namespace Autodesk.Revit.UI.Selection
     /// <summary>
     /// Picking by console: the prompt is printed and a line is read from <see cref="Input"/>. An element is
     /// picked by its id, optionally followed by the picked point "x y z" in feet; a point is "x y z"; "esc"
-    /// cancels. While it waits, WinForms messages keep flowing, and an Escape key from the keyboard
-    /// stand-in (libuser32stub) cancels the pick.
+    /// cancels, as does the end of the input. While it waits, WinForms messages keep flowing, and an Escape key
+    /// from the keyboard stand-in (libuser32stub) cancels the pick.
     /// </summary>
     public class Selection
     {
@@ -191,6 +191,7 @@ namespace Autodesk.Revit.UI.Selection
                 {
                     string line;
                     while ((line = value.ReadLine()) != null) queue.Add(line);
+                    queue.CompleteAdding();
                 }) { IsBackground = true };
                 reader.Start();
             }
@@ -208,6 +209,7 @@ namespace Autodesk.Revit.UI.Selection
                     if (line.Trim().Equals("esc", StringComparison.OrdinalIgnoreCase)) throw new Exceptions.OperationCanceledException("The pick was cancelled.");
                     return line.Trim();
                 }
+                if (lines.IsCompleted) throw new Exceptions.OperationCanceledException("The input has ended.");
                 System.Windows.Forms.Application.DoEvents();
                 if (TakeEscape() != 0) throw new Exceptions.OperationCanceledException("The pick was cancelled by Escape.");
             }
