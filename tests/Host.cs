@@ -159,11 +159,11 @@ namespace RMEDraw.Tests
             return form == null ? null : (Action)(() => act(form));
         };
 
-        /// <summary>Confirms the dialog with its "完成" button, after choosing the zone's radio button.</summary>
+        /// <summary>Confirms the dialog with its "确定" button, after choosing the zone's radio button.</summary>
         public static Func<Session, Action> Confirm(string zone = "rbAllSys") => Dialog(f =>
         {
             Find<RadioButton>(f, zone).Checked = true;
-            Find<Button>(f, "btnWalk").PerformClick();
+            Find<Button>(f, "btnOk").PerformClick();
         });
 
         public static Func<Session, Action> Answer(string line) => s => () => s.Answers.Add(line);

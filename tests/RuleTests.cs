@@ -61,13 +61,13 @@ pipe 103 21 10 6 0 10 6 4 50
                 Dialog(f =>
                 {
                     Find<HYTextBox>(f, "tbYScale").Text = "4";
-                    Find<Button>(f, "btnWalk").PerformClick();
+                    Find<Button>(f, "btnOk").PerformClick();
                 }),
                 When(x => x.Messages.Count == 1),
                 Dialog(f =>
                 {
                     boxes.AddRange(new[] { "tbXScale", "tbYScale", "tbZScale" }.Select(n => Find<HYTextBox>(f, n).Text));
-                    Find<Button>(f, "btnWalk").PerformClick();
+                    Find<Button>(f, "btnOk").PerformClick();
                 }),
             }, () =>
             {

@@ -40,13 +40,13 @@ namespace RMEDraw.Tests
                     Find<RadioButton>(f, "rbUseSetWord").Checked = true;
                     Find<RadioButton>(f, "radioButton2").Checked = true;
                     Find<HYTextBox>(f, "tbYScale").Text = "2";
-                    Find<Button>(f, "btnWalk").PerformClick();
+                    Find<Button>(f, "btnOk").PerformClick();
                 }),
                 When(s => s.Messages.Count == 1),
                 Dialog(f =>
                 {
                     Find<HYTextBox>(f, "tbInputSetWord").Text = "RJ";
-                    Find<Button>(f, "btnWalk").PerformClick();
+                    Find<Button>(f, "btnOk").PerformClick();
                 }),
             }, () => new IsometricDrawingForm(plan.UiDoc).ShowDialog());
             Assert.Equal("请输入管道系统过滤字符.", Assert.Single(plan.Messages));
@@ -71,7 +71,7 @@ namespace RMEDraw.Tests
         {
             ForgetSettings();
             Session s = Run(Models.Water,
-                Dialog(f => Find<Button>(f, "btnOk").PerformClick()),
+                Dialog(f => Find<Button>(f, "btnWalk").PerformClick()),
                 When(x => x.Output.Contains("legend transfer")),
                 Dialog(f => Find<Button>(f, "btnCancel").PerformClick()));
             Assert.Equal(Result.Succeeded, s.Result);

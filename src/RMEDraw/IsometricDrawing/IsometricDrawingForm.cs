@@ -510,7 +510,7 @@ namespace RMEDraw.IsometricDrawing
             this.btnOk.TabIndex = 2;
             this.btnOk.Text = "确定(&Y)";
             this.btnOk.UseVisualStyleBackColor = true;
-            this.btnOk.Click += new System.EventHandler(this.btnJumpFor);
+            this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
             // 
             // btnWalk
             // 
@@ -520,7 +520,7 @@ namespace RMEDraw.IsometricDrawing
             this.btnWalk.TabIndex = 3;
             this.btnWalk.Text = "完成";
             this.btnWalk.UseVisualStyleBackColor = true;
-            this.btnWalk.Click += new System.EventHandler(this.btnOk_Click);
+            this.btnWalk.Click += new System.EventHandler(this.btnJumpFor);
             // 
             // btnCancel
             // 
