@@ -109,7 +109,10 @@ namespace RMEDraw.IsometricDrawing
             //选择使用过滤字符时，过滤字符不能为空
             if (CheckIsUseSetPipeWord() && string.IsNullOrEmpty(GetPipeSysSetTxt()))
             {
-                HYMessageBox.Show("请输入管道系统过滤字符.");
+                if (isTipMsg)
+                {
+                    HYMessageBox.Show("请输入管道系统过滤字符.");
+                }
                 return false;
             }
 
