@@ -26,6 +26,7 @@ instance 201 21 OST_PipeFitting 弯头 标准 10 0 0 part=Elbow ports=10,0,0;10,
 pipe 102 21 10 0 0 10 6 0 50
 instance 202 21 OST_PipeFitting 弯头 标准 10 6 0 part=Elbow ports=10,6,0;10,6,0
 pipe 103 21 10 6 0 10 6 4 50
+pipe 104 21 11 2 0 15 2 0 50
 ");
             Element At(int id) => uidoc.Document.GetElement(new ElementId(id));
             DrawPipeLineData Data(int pipe, int startFitting, int endFitting)
@@ -47,6 +48,17 @@ pipe 103 21 10 6 0 10 6 4 50
             Assert.Equal(new[] { "-5,0", "5,0" }, pipes[0].Fitts.Select(f => F(f.DrawPt)));
             Assert.Equal(new[] { "5,0", "8,3" }, pipes[1].Fitts.Select(f => F(f.DrawPt)));
             Assert.Equal(new[] { "8,3", "8,7" }, pipes[2].Fitts.Select(f => F(f.DrawPt)));
+
+            // Spreading from the first pipe places one more point of a pipe with taps and its far end: the tap
+            // left waiting is no reference for the unconnected pipe next to it, and is placed after it.
+            var tapped = Data(102, 201, 0);
+            tapped.AddFitData(new DrawFittData { ElementPt = new XYZ(10, 2, 0) });
+            tapped.AddFitData(new DrawFittData { ElementPt = new XYZ(10, 4, 0) });
+            var withTaps = new List<DrawPipeLineData> { Data(101, 0, 201), Data(104, 0, 0), tapped };
+
+            IsometricDrawingTools.PipeLineDataPosGetDrawPos(ref withTaps, ref fittings);
+
+            Assert.Equal(new[] { "5,0", "8,3", "6,1", "7,2" }, tapped.Fitts.Select(f => F(f.DrawPt)));
         }
 
         [Fact]

@@ -213,9 +213,8 @@ namespace RMEDraw.IsometricDrawing
 
             for (int i = 0; i < o.Count; i++)
             {
-                // Only the first two Fitts are checked. A pipe counts as placed once both of these
-                // are set.
-                if (o[i].Fitts[0].DrawPt != null && o[i].Fitts[1].DrawPt != null)
+                // A pipe counts as placed once every one of its Fitts is set.
+                if (o[i].Fitts.All(f => f.DrawPt != null))
                 {
                     drawFittDatalist.AddRange(o[i].Fitts);
                 }
