@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using BranchRouting;
 using BranchStub;
@@ -65,6 +66,26 @@ namespace RMEDraw.Tests
             Assert.Contains("can't be picked here; pick again", s.Output);
             Assert.Equal("str735", Assert.Single(s.Messages));
             Assert.Contains("10,0>12.5,2.5", s.Lines(Assert.Single(s.Drawings)).Select(Ends));
+        }
+
+        [Fact]
+        public void AFailedPickLeavesTheBranchInPlace()
+        {
+            ForgetSettings();
+            // A length that is no number, typed for the stub's side, is shown and ends the move: no route is asked for.
+            Session stub = Run(Models.Water, Confirm(), Answer("101"), Prompted("str695", 1),
+                PickLine("10,0>12.5,2.5", "11.25 1.25 0"), Prompted("str765", 1), TypeLength("abc"),
+                When(x => x.Messages.Count == 1 && (x.Output.Contains("str777") || Regex.Matches(x.Output, "str695").Count >= 2)), Toolbar(4));
+            Assert.Contains("str681", Assert.Single(stub.Messages));
+            Assert.DoesNotContain("str777", stub.Output);
+            Assert.Contains("10,0>12.5,2.5", stub.Lines(Assert.Single(stub.Drawings)).Select(Ends));
+
+            // Typed for the new place in elevation, it ends the move as quietly as a cancel.
+            Session route = Run(Models.Water, Confirm(), Answer("101"), Prompted("str695", 1), Toolbar(2), Prompted("str707", 1),
+                PickLine("10,0>12.5,2.5", "11.25 1.25 0"), Answer("11.25 3.25 0"), Prompted("str777", 1), TypeLength("abc"),
+                Prompted("str707", 2), Toolbar(4));
+            Assert.Empty(route.Messages);
+            Assert.Contains("10,0>12.5,2.5", route.Lines(Assert.Single(route.Drawings)).Select(Ends));
         }
 
         [Fact]

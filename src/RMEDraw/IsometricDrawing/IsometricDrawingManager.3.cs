@@ -50,10 +50,12 @@ namespace RMEDraw.IsometricDrawing
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {
+                return;
             }
             catch (Exception exc)
             {
                 HYMessageBox.Show(exc.Message + GuidStringDictionary.GetString(681) + exc.StackTrace);
+                return;
             }
             // otherpt1 and otherpt2 are the ends of the picked line, oriented relative to the stub
             // direction; the code below treats otherpt1 as the downstream end.
@@ -127,16 +129,18 @@ namespace RMEDraw.IsometricDrawing
                 {
                     checkpt = dialog2.PickEndPoint(GuidStringDictionary.GetString(777));
                     if (checkpt == null) return;
-                    // The offset is measured from the branch origin to the checked point; if the
-                    // pick is cancelled the offset stays zero.
+                    // The offset is measured from the branch origin to the checked point; a
+                    // cancelled or failed pick leaves the drawing as it was.
                     Moveoffset = checkpt - realdtpt;
                 }
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {
+                return;
             }
             catch (Exception)
             {
+                return;
             }
 
             var allfiitt = new List<DrawFittData>();
