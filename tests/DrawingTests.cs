@@ -12,7 +12,8 @@ namespace RMEDraw.Tests
         public void WholeSystemIsDrawnAndAnnotated()
         {
             ForgetSettings();
-            Session s = Run(Models.Water, Confirm(), Answer("101"), Toolbar(4));
+            // Levels above and below the system's span (3 ft to 13 ft) get no level mark.
+            Session s = Run(Models.Water.Replace("level 2 2F 10", "level 2 2F 10\nlevel 3 3F 20\nlevel 5 B1 -10"), Confirm(), Answer("101"), Toolbar(4));
 
             Assert.Equal(Result.Succeeded, s.Result);
             ViewDrafting view = Assert.Single(s.Drawings);

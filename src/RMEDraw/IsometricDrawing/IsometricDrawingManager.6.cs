@@ -142,32 +142,33 @@ namespace RMEDraw.IsometricDrawing
                 List<XYZ> Markpts = new List<XYZ>();
                 for (int i = 0; i < pipeLines.Count; i++)
                 {
-                    Markpts.AddRange(pipeLines[i].Fitts.Select(x => x.DrawPt));
+                    // The pipes' model ends: drawn points lie in the view plane, where Z is 0.
+                    Line pipeLine = IsometricDrawingTools.GetPipeElementLine(pipeLines[i].RepresentElement);
+                    Markpts.Add(pipeLine.GetEndPoint(0));
+                    Markpts.Add(pipeLine.GetEndPoint(1));
                 }
                 double referencePt_z_max = Markpts.OrderBy(x => x.Z).Last().Z;
                 double referencePt_z_min = Markpts.OrderBy(x => x.Z).First().Z;
 
                 // These picks assume lvList is ordered by ascending elevation. level_max is the
-                // highest level below the top point, so its name is inverted, and level_min is
-                // chosen by a similar rule for the low end.
+                // highest level below the top point and level_min the highest level at or below
+                // the low point, so the levels the pipes span are marked.
                 Level level_max = lvList.Where(x => x.Elevation < referencePt_z_max).LastOrDefault();
                 if (level_max == null)
                 {
                     level_max = lvList.First();
                 }
 
-                Level level_min = lvList.Where(x => x.Elevation > referencePt_z_min).LastOrDefault();
+                Level level_min = lvList.Where(x => x.Elevation <= referencePt_z_min).LastOrDefault();
                 if (level_min == null)
                 {
-                    level_min = lvList.Last();
+                    level_min = lvList.First();
                 }
 
                 List<Level> lvList_LevelMark = new List<Level>();
                 foreach (var item in lvList)
                 {
-                    // When the fallbacks give level_max above level_min, no level passes this
-                    // filter and nothing is drawn.
-                    if (item.Elevation >= level_max.Elevation && item.Elevation <= level_min.Elevation)
+                    if (item.Elevation >= level_min.Elevation && item.Elevation <= level_max.Elevation)
                     {
                         lvList_LevelMark.Add(item);
                     }
