@@ -173,6 +173,14 @@ namespace Autodesk.Revit.DB
         public static Transform Identity => new Transform();
         public static Transform CreateTranslation(XYZ v) => new Transform { Origin = v };
         public XYZ OfPoint(XYZ p) => Origin + BasisX * p.X + BasisY * p.Y + BasisZ * p.Z;
+        /// <summary>This transform applied after the given one.</summary>
+        public Transform Multiply(Transform right) => new Transform
+        {
+            Origin = OfPoint(right.Origin),
+            BasisX = OfPoint(right.BasisX) - Origin,
+            BasisY = OfPoint(right.BasisY) - Origin,
+            BasisZ = OfPoint(right.BasisZ) - Origin,
+        };
     }
 
     public class BoundingBoxXYZ

@@ -123,10 +123,9 @@ namespace RMEDraw.IsometricDrawing
                     Transform instanceTransform = item.GetTotalTransform();
                     foreach (TerminalInstanceData element in CollectTerminalInstances(LinkDoc))
                     {
-                        // The link's transform replaces whatever the recursive call set, so an
-                        // instance reached through a link nested inside another link gets only the
-                        // outer link's transform.
-                        element.TotalTransform = instanceTransform;
+                        // The link's transform is composed with whatever the recursive call set, so
+                        // an instance reached through a link nested inside another link gets both.
+                        element.TotalTransform = instanceTransform.Multiply(element.TotalTransform);
                         Elements.Add(element);
                     }
                 }
@@ -343,9 +342,7 @@ namespace RMEDraw.IsometricDrawing
                     //生成假的线用于方向申明
                     XYZ CenterPt = (pipeLines[0].Fitts[0].DrawPt + pipeLines[0].Fitts[1].DrawPt) / 2.0d;
                     double TempLen = (pipeLines[0].Fitts[0].DrawPt.DistanceTo(pipeLines[0].Fitts[1].DrawPt)) / 3.0d;
-                    // The length is also divided by 304.8, the millimetres in a foot, which makes
-                    // this helper line much shorter than the third of the pipe.
-                    Line FakeLine = Line.CreateBound(CenterPt, CenterPt.Add(Angle * TempLen / 304.8));
+                    Line FakeLine = Line.CreateBound(CenterPt, CenterPt.Add(Angle.Normalize() * TempLen));
                     FakeDetailLine = uiDocument.Document.Create.NewDetailCurve(uiDocument.ActiveView, FakeLine);
                 }
 
