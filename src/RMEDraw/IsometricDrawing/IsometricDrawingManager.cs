@@ -61,7 +61,7 @@ namespace RMEDraw.IsometricDrawing
         public void Begin()
         {
             IsometricDrawingTools.CreatLineStyle(uiDocument.Document);
-            drawingForm = new IsometricDrawingForm(uiDocument);
+            IsometricDrawingForm form = drawingForm = new IsometricDrawingForm(uiDocument);
             switch (drawingForm.ShowDialog())
             {
                 case DialogResult.OK:
@@ -83,7 +83,7 @@ namespace RMEDraw.IsometricDrawing
 
             // Close runs only after the recursive Begin returns, so each nested dialog is closed
             // on unwind.
-            drawingForm.Close();
+            form.Close();
         }
         /// <summary>
         /// 图例转换后重新开始
